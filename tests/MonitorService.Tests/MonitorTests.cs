@@ -14,7 +14,7 @@ namespace MonitorService.Tests
         private static readonly string WebServer = Path.Combine(Dir, "services", "WebServer");
         private static readonly string Log = Path.Combine(Dir, "MonitorServicelog", DateTime.Now.ToString("yyyy-MM-dd") + ".Log");
 
-        private static Process StartService()
+        private static void WhileRunning(Action check)
         {
             File.Delete(Path.Combine(Dir, "monitor.lock"));
             var start = new ProcessStartInfo("mono", "mono-service.exe -l:monitor.lock MonitorService.exe")
@@ -23,7 +23,15 @@ namespace MonitorService.Tests
                 UseShellExecute = false
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            return Process.Start(start);
+            var service = Process.Start(start);
+            try
+            {
+                check();
+            }
+            finally
+            {
+                service.Kill();
+            }
         }
 
         private static string ReadLog()
@@ -43,15 +51,7 @@ namespace MonitorService.Tests
         private static void AssertLogGains(string text, int seconds)
         {
             var before = ReadLog().Length;
-            var service = StartService();
-            try
-            {
-                Assert.True(WaitFor(() => ReadLog().Substring(before).Contains(text), seconds), ReadLog().Substring(before));
-            }
-            finally
-            {
-                service.Kill();
-            }
+            WhileRunning(() => Assert.True(WaitFor(() => ReadLog().Substring(before).Contains(text), seconds), ReadLog().Substring(before)));
         }
 
         [Fact]
@@ -59,19 +59,14 @@ namespace MonitorService.Tests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(WebServer));
             File.WriteAllText(WebServer, "StartPending");
-            var service = StartService();
-            try
+            WhileRunning(() =>
             {
                 // The first check runs ten seconds after start and leaves a pending service alone.
                 Thread.Sleep(12000);
                 Assert.Equal("StartPending", File.ReadAllText(WebServer));
                 File.WriteAllText(WebServer, "Stopped");
                 Assert.True(WaitFor(() => File.ReadAllText(WebServer) == "Running", 20));
-            }
-            finally
-            {
-                service.Kill();
-            }
+            });
         }
 
         [Fact]
