@@ -101,11 +101,10 @@ namespace MonitorService
                     Directory.CreateDirectory(Application.StartupPath + "\\MonitorServicelog\\");
                 }
 
-                StreamWriter sw = new StreamWriter(Application.StartupPath + "\\MonitorServicelog\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".Log", true);
-                sw.Write(DateTime.Now.ToString() + "\r\n" + msg + "\r\n\r\n");
-
-
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(Application.StartupPath + "\\MonitorServicelog\\" + DateTime.Now.ToString("yyyy-MM-dd") + ".Log", true))
+                {
+                    sw.Write(DateTime.Now.ToString() + "\r\n" + msg + "\r\n\r\n");
+                }
             }
             catch
             {
